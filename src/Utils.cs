@@ -30,7 +30,7 @@ namespace Deodexer
             }
         }
 
-        public static void enableCheckboxes(CheckBox[] checkBox)
+        public static void enableCheckboxes(params CheckBox[] checkBox)
         {
             foreach (CheckBox chkBox in checkBox)
             {
@@ -38,7 +38,7 @@ namespace Deodexer
             }
         }
 
-        public static void disableCheckboxes(CheckBox[] checkBox)
+        public static void disableCheckboxes(params CheckBox[] checkBox)
         {
             foreach (CheckBox chkBox in checkBox)
             {
@@ -46,7 +46,7 @@ namespace Deodexer
             }
         }
 
-        public static void enableButtons(Button[] button)
+        public static void enableButtons(params Button[] button)
         {
             foreach (Button btn in button)
             {
@@ -54,7 +54,7 @@ namespace Deodexer
             }
         }
 
-        public static void disableButtons(Button[] button)
+        public static void disableButtons(params Button[] button)
         {
             foreach (Button btn in button)
             {
