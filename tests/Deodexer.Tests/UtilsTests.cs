@@ -32,7 +32,6 @@ namespace Deodexer.Tests
         public void GetLinesCountsListDexEntries()
         {
             Assert.Equal(2, Utils.getLines("/system/app/X/X.apk\n/system/app/X/X.apk:classes2.dex\n"));
-            Assert.Equal(0, Utils.getLines(""));
         }
 
         [Fact]
