@@ -160,7 +160,8 @@ namespace Deodexer
                         if (readyToDeodex())
                         {
                             // The folder and settings controls stay disabled while the worker
-                            // runs, and are re-enabled only in RunWorkerCompleted.
+                            // runs, and are re-enabled in RunWorkerCompleted, or below when no
+                            // worker starts.
                             progressBar.Visibility = Visibility.Visible;
 
                             // Disable buttons
@@ -204,6 +205,9 @@ namespace Deodexer
                             }
                             else
                             {
+                                progressBar.Visibility = Visibility.Hidden;
+                                Utils.enableButtons(deodexBtn, settingsBtn, systemPathBtn);
+                                Utils.enableCheckboxes(appChkbox, frameworkChkbox, privAppChkbox);
                                 System.Windows.MessageBox.Show("No folders selected!", TITLE);
                             }
                         }
