@@ -55,7 +55,11 @@ namespace Deodexer
                     systemPath = FRD.SelectedPath;
 
                     // A checkbox is enabled and ticked only for the system subfolders that are
-                    // actually present. Missing folders leave their box disabled.
+                    // actually present. Missing folders leave their box disabled, also when an
+                    // earlier choice had them.
+                    appChkbox.IsChecked = frameworkChkbox.IsChecked = privAppChkbox.IsChecked = false;
+                    Utils.disableCheckboxes(appChkbox, frameworkChkbox, privAppChkbox);
+                    Utils.disableButtons(deodexBtn, settingsBtn);
                     if (Directory.Exists(FRD.SelectedPath + @"\app"))
                     {
                         Utils.enableAndCheck(appChkbox);
