@@ -15,9 +15,6 @@ namespace Deodexer
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         static extern bool RemoveDirectoryW(string lpPathName);
 
-        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        static extern long GetLastError();
-
         public static string getOsBit()
         {
             if (Environment.Is64BitOperatingSystem)
@@ -198,13 +195,13 @@ namespace Deodexer
                 {
                     if (!DeleteFileW("\\\\?\\" + file))
                         Log.w(TAG, "DeleteDirectory() failed to delete " +
-                        "\\\\?\\" + file + " because " + GetLastError());
+                        "\\\\?\\" + file + " because " + Marshal.GetLastWin32Error());
                 }
             }
 
             if (!RemoveDirectoryW("\\\\?\\" + dir))
                 Log.w(TAG, "DeleteDirectory() failed to delete " +
-                "\\\\?\\" + dir + " because " + GetLastError());
+                "\\\\?\\" + dir + " because " + Marshal.GetLastWin32Error());
         }
     }
 }
