@@ -119,10 +119,10 @@ namespace Deodexer
                 {
                     using (System.IO.Compression.ZipArchive archive = new System.IO.Compression.ZipArchive(zipToOpen, System.IO.Compression.ZipArchiveMode.Update))
                     {
-                        System.IO.Compression.ZipArchiveEntry readmeEntry = archive.GetEntry(System.IO.Path.GetFileName(classes));
-                        if (archive.Entries.Contains(readmeEntry))
+                        System.IO.Compression.ZipArchiveEntry classesEntry = archive.GetEntry(System.IO.Path.GetFileName(classes));
+                        if (archive.Entries.Contains(classesEntry))
                         {
-                            readmeEntry.Delete();
+                            classesEntry.Delete();
                         }
                         archive.CreateEntryFromFile(classes, System.IO.Path.GetFileName(classes));
                     }
