@@ -81,10 +81,7 @@ namespace Deodexer
         {
             if (output.Substring(output.LastIndexOf("/") + 1).Contains(":"))
             {
-                string[] oatNameClasses = output.Substring(output.LastIndexOf("/") + 1).Split(new[] { ':' }, 2);
-                string oatName = oatNameClasses[0];
-                string classes = oatNameClasses[1];
-                return new string[] { oatName, classes };
+                return output.Substring(output.LastIndexOf("/") + 1).Split(new[] { ':' }, 2);
             }
             return new string[] { output.Substring(output.LastIndexOf("/") + 1), "classes.dex" };
         }
