@@ -46,13 +46,13 @@ namespace Deodexer
 
             try
             {
-                System.Windows.Forms.FolderBrowserDialog FRD = new System.Windows.Forms.FolderBrowserDialog();
-                FRD.Description = "Please choose the /system folder you want to deodex:";
-                FRD.ShowNewFolderButton = false;
-                if (FRD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
+                dialog.Description = "Please choose the /system folder you want to deodex:";
+                dialog.ShowNewFolderButton = false;
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    systemPathTxt.Text = FRD.SelectedPath;
-                    systemPath = FRD.SelectedPath;
+                    systemPathTxt.Text = dialog.SelectedPath;
+                    systemPath = dialog.SelectedPath;
 
                     // A checkbox is enabled and ticked only for the system subfolders that are
                     // actually present. Missing folders leave their box disabled, also when an
@@ -60,12 +60,12 @@ namespace Deodexer
                     appChkbox.IsChecked = frameworkChkbox.IsChecked = privAppChkbox.IsChecked = false;
                     Utils.disableCheckboxes(appChkbox, frameworkChkbox, privAppChkbox);
                     Utils.disableButtons(deodexBtn, settingsBtn);
-                    if (Directory.Exists(FRD.SelectedPath + @"\app"))
+                    if (Directory.Exists(dialog.SelectedPath + @"\app"))
                     {
                         Utils.enableAndCheck(appChkbox);
                     }
 
-                    if (Directory.Exists(FRD.SelectedPath + @"\framework"))
+                    if (Directory.Exists(dialog.SelectedPath + @"\framework"))
                     {
                         Utils.enableAndCheck(frameworkChkbox);
 
@@ -75,7 +75,7 @@ namespace Deodexer
                         Utils.enableButtons(deodexBtn, settingsBtn);
                     }
 
-                    if (Directory.Exists(FRD.SelectedPath + @"\priv-app"))
+                    if (Directory.Exists(dialog.SelectedPath + @"\priv-app"))
                     {
                         Utils.enableAndCheck(privAppChkbox);
                     }
@@ -89,8 +89,8 @@ namespace Deodexer
                     // Utils supplies the build.prop path. If the file is missing, the
                     // FileNotFoundException handler below writes "Build.prop not found!" into the
                     // info label instead.
-                    StreamReader proprietà = new StreamReader(Utils.getBuildPropFile(FRD.SelectedPath));
-                    while ((line = proprietà.ReadLine()) != null)
+                    StreamReader buildProp = new StreamReader(Utils.getBuildPropFile(dialog.SelectedPath));
+                    while ((line = buildProp.ReadLine()) != null)
                     {
                         if (line.StartsWith("ro.build.version.release="))
                         {
@@ -118,7 +118,7 @@ namespace Deodexer
                         + "\nModel: " + product_model
                         + "\nBuild ID: " + build_display_id
                         + "\nCPU Abi: " + product_cpu_abi;
-                    proprietà.Close();
+                    buildProp.Close();
                 }
             }
             catch (FileNotFoundException ex)
