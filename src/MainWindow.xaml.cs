@@ -1074,7 +1074,7 @@ namespace Deodexer
             {
                 try
                 {
-                    Process check = new Process
+                    Process baksmaliCheck = new Process
                     {
                         StartInfo = new ProcessStartInfo()
                         {
@@ -1085,12 +1085,12 @@ namespace Deodexer
                             CreateNoWindow = true
                         }
                     };
-                    check.Start();
+                    baksmaliCheck.Start();
                     // Both version checks run to completion before their first output line is
                     // read.
-                    check.WaitForExit();
+                    baksmaliCheck.WaitForExit();
 
-                    Process check2 = new Process
+                    Process smaliCheck = new Process
                     {
                         StartInfo = new ProcessStartInfo()
                         {
@@ -1101,13 +1101,13 @@ namespace Deodexer
                             CreateNoWindow = true
                         }
                     };
-                    check2.Start();
-                    check2.WaitForExit();
+                    smaliCheck.Start();
+                    smaliCheck.WaitForExit();
 
                     // Only the first line of each tool's version output is checked. Both must
                     // start with "22" after Utils.getSmaliBaksmaliVersion extracts the version.
-                    if (Utils.getSmaliBaksmaliVersion(check.StandardOutput.ReadLine()).StartsWith("22") &&
-                        Utils.getSmaliBaksmaliVersion(check2.StandardOutput.ReadLine()).StartsWith("22"))
+                    if (Utils.getSmaliBaksmaliVersion(baksmaliCheck.StandardOutput.ReadLine()).StartsWith("22") &&
+                        Utils.getSmaliBaksmaliVersion(smaliCheck.StandardOutput.ReadLine()).StartsWith("22"))
                     {
                         if (appChkbox.IsChecked == false && frameworkChkbox.IsChecked == false && privAppChkbox.IsChecked == false)
                         {
