@@ -745,9 +745,9 @@ namespace Deodexer
                 // The odex's parent folder name, such as arm or arm64, selects the boot class path
                 // folder under framework.
                 string odexFolder = Path.GetFileName(Path.GetDirectoryName(odexFile));
-                // odexName is the archive that receives the rebuilt dex files. Utils derives it
+                // apkPath is the archive that receives the rebuilt dex files. Utils derives it
                 // from the odex path.
-                string odexName = Utils.getApkPathFromOdex(odexFile);
+                string apkPath = Utils.getApkPathFromOdex(odexFile);
 
                 if (Directory.Exists(systemPath + @"\framework\" + odexFolder))
                 {
@@ -840,7 +840,7 @@ namespace Deodexer
 
                         // Zip first, then delete. The temporary classes.dex sits in the odex
                         // folder and is removed only after it has been added.
-                        Utils.zipFile(odexName, outputDexFolder + "classes.dex");
+                        Utils.zipFile(apkPath, outputDexFolder + "classes.dex");
 
                         Utils.DeleteDirectory(outputBaksmaliFolder);
                         File.Delete(outputDexFolder + "classes.dex");
@@ -892,7 +892,7 @@ namespace Deodexer
 
                         // The primary dex of a multi-dex odex is handled exactly like the
                         // single-dex case before the extra entries.
-                        Utils.zipFile(odexName, outputDexFolder + "classes.dex");
+                        Utils.zipFile(apkPath, outputDexFolder + "classes.dex");
 
                         Utils.DeleteDirectory(outputBaksmaliFolder);
                         File.Delete(outputDexFolder + "classes.dex");
@@ -946,7 +946,7 @@ namespace Deodexer
 
                             // Each secondary dex is added to the same archive under its
                             // classesN.dex name.
-                            Utils.zipFile(odexName, outputDexFolder + "classes" + Convert.ToString(i) + ".dex");
+                            Utils.zipFile(apkPath, outputDexFolder + "classes" + Convert.ToString(i) + ".dex");
 
                             Utils.DeleteDirectory(outputBaksmaliFolder + "_classes" + Convert.ToString(i));
                             File.Delete(outputDexFolder + "classes" + Convert.ToString(i) + ".dex");
